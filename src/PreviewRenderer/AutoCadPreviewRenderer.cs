@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Daten;
+
+namespace Logik.Basis.Dms.PreviewRenderer
+{
+    /// <summary>
+    /// Reads the bitmap preview embedded in a .dwg file; null means no usable preview.
+    /// </summary>
+    public class AutoCadPreviewRenderer : IPreviewRenderer
+    {
+        public Bitmap RenderPreview(string DateiPfad)
+        {
+            // The extension check is case-sensitive, so ".DWG" returns null.
+            if (Path.GetExtension(DateiPfad) != ".dwg")
+            {
+                return null;
+            }
+            try
+            {
+                // FileShare.ReadWrite lets the file be read while another program has it open for
+                // writing.
+                var stream = new FileStream(DateiPfad, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                
+                return RenderPreview(stream);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("Aus der Datei " + DateiPfad + " konnte keine AutoCAD-Preview erstellt werden.", e.ToString());
+                return null;
+            }
+        }
+
+        public Bitmap RenderPreview(Stream Stream)
+        {
+            try
+            {
+                BinaryReader _Arrray = new BinaryReader(Stream);
+
+                // The file header stores the 32-bit offset of the image section at byte 0x0D.
+                _Arrray.BaseStream.Seek(0x0D, SeekOrigin.Begin);
+
+                int _PosImageIndex = _Arrray.ReadInt32();
+
+                _Arrray.BaseStream.Seek(_PosImageIndex, SeekOrigin.Begin);
+
+                byte[] _ImageTypText = new byte[] { 0x1F, 0x25, 0x6D, 0x07, 0xD4, 0x36, 0x28, 0x28, 0x9d, 0x57, 0xca, 0x3f, 0x9d, 0x44, 0x10, 0x2b };
+
+                byte[] _ImageType = new byte[16];
+
+                _ImageType = _Arrray.ReadBytes(16);
+
+                // The section is used only if it starts with this 16-byte sentinel; anything else
+                // returns null.
+                if (_ImageTypText.SequenceEqual(_ImageType))
+                {
+                    UInt32 _OverallSize = _Arrray.ReadUInt32();
+
+                    byte _ImageCount = _Arrray.ReadByte();
+
+                    int _ImagePos = 0;
+                    int _ImageSize = 0;
+
+                    bool _BitmapTrouve = false;
+                    // The loop runs _ImageCount + 1 times, so one entry more is read than the
+                    // count gives.
+                    for (int i = 0; i <= _ImageCount; i++)
+                    {
+                        byte _ImageHeaderType = _Arrray.ReadByte();
+
+                        // Entries 0x01 and 0x03 are only skipped over; only 0x02 supplies the
+                        // bitmap position and size.
+                        switch (_ImageHeaderType)
+                        {
+                            case 0x01:
+                                {
+                                    int iHeaderStart = _Arrray.ReadInt32();
+
+                                    int iHeaderSize = _Arrray.ReadInt32();
+
+                                    break;
+                                }
+                            case 0x02:
+                                {
+                                    _ImagePos = _Arrray.ReadInt32();
+                                    _ImageSize = _Arrray.ReadInt32();
+
+                                    _BitmapTrouve = true;
+                                    break;
+                                }
+
+                            case 0x03:
+                                {
+                                    int iWMFStart = _Arrray.ReadInt32();
+                                    int iWMFSize = _Arrray.ReadInt32();
+
+                                    break;
+                                }
+                        }
+                    }
+
+                    if (_BitmapTrouve)
+                    {
+                        // The long cast keeps position + size from overflowing int before the
+                        // length check.
+                        if (_ImagePos < 0 || _ImageSize < 0 || (long)_ImagePos + _ImageSize > _Arrray.BaseStream.Length)
+                        {
+                            return null;
+                        }
+
+                        _Arrray.BaseStream.Seek(_ImagePos, SeekOrigin.Begin);
+
+                        // 14 extra bytes make room for a BITMAPFILEHEADER that is placed ahead of
+                        // the bitmap data.
+                        byte[] _MyImageArray = new byte[_ImageSize + 14];
+
+                        // "BM" signature; the file-size field in bytes 2–5 is left at zero.
+                        _MyImageArray[0] = 0x42;
+                        _MyImageArray[1] = 0x4D;
+
+                        // Pixel data offset 0x0436 = 1078 = 14 + 40 + 256×4, which matches an
+                        // 8-bit image with a 256-entry palette.
+                        _MyImageArray[10] = 0x36;
+                        _MyImageArray[11] = 0x04;
+
+                        byte[] _ArrayComp = new byte[_ImageSize];
+                        _ArrayComp = _Arrray.ReadBytes(_ImageSize);
+
+                        _ArrayComp.CopyTo(_MyImageArray, 14);
+
+                        // GDI+ requires the stream to stay open for the bitmap's lifetime, so the
+                        // MemoryStream is not disposed.
+                        Bitmap bmpImage = new Bitmap(new System.IO.MemoryStream(_MyImageArray));
+
+                        return bmpImage;
+                    }
+                    else
+                    {
+                        return null;
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            catch (Exception x)
+            {
+                // Errors are reported and turned into null rather than passed on to the caller.
+                VerweisManager.SendException(x);
+                return null;
+            }
+        }
+    }
+}
