@@ -18,7 +18,6 @@ using DatabaseLibrary;
 
 using WindowsControlLibrary.Base;
 using WindowsControlLibrary.Benutzerverwaltung;
-using WindowsControlLibrary.DataGridViewControlLibrary;
 
 using WindowsControlLibrary.HelperForms;
 using WindowsControlLibrary.Interfaces;
@@ -277,8 +276,7 @@ namespace Logik.Basis.Dms.Migration
             }
             idKlassifizieteMengenMagazin.Clear();
             // Sale contracts live in a second table but share one ecoDMS folder, so both result
-            // sets are merged into one dictionary. Add throws on a duplicate path, and that
-            // exception would abort the migration through the outer catch.
+            // sets are merged into one dictionary; the first row for a path wins.
             if (DMSOrdner == DmsOrdnerEnum.Verträge && !string.IsNullOrEmpty(DMSOrdner.DokTabelleVertragVerkauf)) // Hier muss die Tabelle genau abgebildet werden, da beide Tabellen in ecoDMS gemeinsam angelegt werden
             {
                 tabelle = DMSOrdner.DokTabelleVertragVerkauf;
@@ -288,7 +286,10 @@ namespace Logik.Basis.Dms.Migration
                 idKlassifizieteMengenMagazin = ErstelleListe(abfrage, DMSOrdner, DokPfad);
                 foreach (var item in idKlassifizieteMengenMagazin)
                 {
-                    idKlassifizieteMengeUrsprung.Add(item.Key, item.Value);
+                    if (!idKlassifizieteMengeUrsprung.ContainsKey(item.Key))
+                    {
+                        idKlassifizieteMengeUrsprung.Add(item.Key, item.Value);
+                    }
                 }
                 idKlassifizieteMengenMagazin.Clear();
             }
@@ -350,9 +351,7 @@ namespace Logik.Basis.Dms.Migration
                         {
                             continue;
                         }
-                        // Unlike the other columns, this is read with GetString rather than a
-                        // null-safe getter.
-                        string Beschreibung = dr.GetString("aBeschreibung");
+                        string Beschreibung = dr.GetNullsafeString("aBeschreibung");
                         string bemerkung = Zielverzeichnis + "\\" + Dateiname;
                         if (!string.IsNullOrEmpty(Beschreibung))
                         {
@@ -725,9 +724,7 @@ namespace Logik.Basis.Dms.Migration
                     // server.
                     dok.KlassifizierungsWerte["status"] = ecoDmsClient.ZephirstatusID;
                     dok.KlassifizierungsWerte["folder"] = ecoDmsOrdner.ID;
-                    // When the type cannot be translated, 0 is sent. The tuple below still reads
-                    // dokumentTypId, so in that case each document fails with an error after it
-                    // has been classified.
+                    // When the type cannot be translated, 0 is sent and stored, without a type name.
                     var dokart = dokumentTypId == null ? 0 : dokumentTypId.ID;
                     dok.KlassifizierungsWerte["docart"] = dokart;
 
@@ -743,13 +740,13 @@ namespace Logik.Basis.Dms.Migration
                     {
                         dok.KlassifizierungsWerte[klassifizierungsDetailsDatensatzNummer.ID] = ele.Value.DatensatzNummer;
                     }
-                    // Unlike the other attributes, ZA-ERechnung is not checked for null. If it is
-                    // missing, the exception is caught per document and recorded in
-                    // fehlerAllgemein.
-                    dok.KlassifizierungsWerte[klassifizierungsDetailsERechnung.ID] = 0;
+                    if (klassifizierungsDetailsERechnung != null)
+                    {
+                        dok.KlassifizierungsWerte[klassifizierungsDetailsERechnung.ID] = 0;
+                    }
                     if (DatensatzToolkit.IsValidID(ele.Value.FolgeDmsID) && klassifizierungsDetailsFolgeDmsID != null)
                     {
-                        dok.KlassifizierungsWerte[klassifizierungsDetailsFolgeDmsID.ID] = ele.Value.DatensatzNummer;
+                        dok.KlassifizierungsWerte[klassifizierungsDetailsFolgeDmsID.ID] = ele.Value.FolgeDmsID;
                     }
                     if (!string.IsNullOrWhiteSpace(ele.Value.Firma) && klassifizierungsDetailsFirma != null)
                     {
@@ -790,9 +787,9 @@ namespace Logik.Basis.Dms.Migration
                     DateTime.TryParse(dok.KlassifizierungsWerte["ctimestamp"].ToString(), out DateTime CTimestamp);
                     gesendeteDokumente.Add(dateiPfad, (dok, ele.Value.ID,
                         dok.KlassifizierungsWerte["bemerkung"].ToString(),
-                        ele.Value.Datum_gültg_v, ele.Value.Datum_gültig_b, dokumentTypId.DokArtIDZephir, EcoDmsStati.StandarddokumentStatus.ID,
+                        ele.Value.Datum_gültg_v, ele.Value.Datum_gültig_b, dokumentTypId == null ? 0 : dokumentTypId.DokArtIDZephir, EcoDmsStati.StandarddokumentStatus.ID,
                         revID, ele.Value.Firma, ele.Value.Rechnungsnummer, ele.Value.Belegdatum, ele.Value.Kundennummer, ele.Value.Belegnummer, ele.Value.Ansprechpartner,
-                        ele.Value.ToolsName, dokumentTypId.Name, EcoDmsStati.StandarddokumentStatus.Bezeichnung, cdate, CTimestamp, ele.Value.UnterordnerID, ele.Value.DatensatzNummer, ele.Value.FolgeDmsID, ele.Value.FI));
+                        ele.Value.ToolsName, dokumentTypId?.Name, EcoDmsStati.StandarddokumentStatus.Bezeichnung, cdate, CTimestamp, ele.Value.UnterordnerID, ele.Value.DatensatzNummer, ele.Value.FolgeDmsID, ele.Value.FI));
                 }
                 catch (Exception ex)
                 {

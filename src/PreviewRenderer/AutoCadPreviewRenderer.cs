@@ -14,8 +14,8 @@ namespace Logik.Basis.Dms.PreviewRenderer
     {
         public Bitmap RenderPreview(string DateiPfad)
         {
-            // The extension check is case-sensitive, so ".DWG" returns null.
-            if (Path.GetExtension(DateiPfad) != ".dwg")
+            // Windows file names ignore case, so ".DWG" counts as well.
+            if (!string.Equals(Path.GetExtension(DateiPfad), ".dwg", StringComparison.OrdinalIgnoreCase))
             {
                 return null;
             }
@@ -65,9 +65,7 @@ namespace Logik.Basis.Dms.PreviewRenderer
                     int _ImageSize = 0;
 
                     bool _BitmapTrouve = false;
-                    // The loop runs _ImageCount + 1 times, so one entry more is read than the
-                    // count gives.
-                    for (int i = 0; i <= _ImageCount; i++)
+                    for (int i = 0; i < _ImageCount; i++)
                     {
                         byte _ImageHeaderType = _Arrray.ReadByte();
 
