@@ -33,6 +33,7 @@ using System.Windows.Forms;
 using WindowsControlLibrary.Belege;
 using DatabaseLibrary.Base;
 using System.Runtime.ExceptionServices;
+using MySqlConnector;
 
 namespace Logik.Basis.Dms.Migration
 {
@@ -642,8 +643,8 @@ namespace Logik.Basis.Dms.Migration
         }
 
         /// <summary>
-        /// Stores the server IDs of the uploaded documents locally, and optionally clears the local
-        /// reference tables.
+        /// Stores the server IDs of the uploaded documents locally, and optionally deletes the local
+        /// references of the transferred files.
         /// </summary>
         private void OrdneDmsIdsZu(DmsOrdnerEnum DMSOrdner,string DokPfad, Dictionary<string, (EcoDmsDokumentInfo dok, int ID, string Bemerkung, DateTime? Datum_gültg_v, DateTime? Datum_gültig_b, int DokArt, int StatusID, string Revision, string Firma, string Rechnungsnummer, DateTime? Belegdatum, string Kundennummer, string Belegnummer, string Ansprechpartner, string ToolsName, string DokArtName, string StatusName, DateTime Cdate, DateTime CTimestamp, int UnterordnerID, string DatensatzNummer, int FolgeDmsID, FileInfo FI)> Dokumente,bool LöscheLokaleVerweise)
         {
@@ -657,12 +658,14 @@ namespace Logik.Basis.Dms.Migration
             }
             if (LöscheLokaleVerweise)
             {
-                // This runs after every document has been saved and deletes all rows of the table,
-                // including rows whose file was missing, locked or failed to upload.
-                dbConn.nonquery("DELETE FROM " + DMSOrdner.DokTabelle);
+                // This runs after every document has been saved and deletes only the rows whose file
+                // is stored as an ecoDMS document of this folder. Rows whose file was missing, locked
+                // or failed to upload, and rows of other folders that share the table, stay.
+                string löscheÜbertragene = "DELETE FROM {0} WHERE EXISTS (SELECT 1 FROM ecodmsdokumente e WHERE e.eTabellenname = @ordner AND e.DatensatzID = {0}.DokumentenID AND e.aDateiname = {0}.aDateiname)";
+                dbConn.nonquery(string.Format(löscheÜbertragene, DMSOrdner.DokTabelle), new MySqlParameter("@ordner", DMSOrdner.ID));
                 if (!string.IsNullOrEmpty(DMSOrdner.DokTabelleVertragVerkauf))
                 {
-                    dbConn.nonquery("DELETE FROM " + DMSOrdner.DokTabelleVertragVerkauf);
+                    dbConn.nonquery(string.Format(löscheÜbertragene, DMSOrdner.DokTabelleVertragVerkauf), new MySqlParameter("@ordner", DMSOrdner.ID));
                 }
             }
         }

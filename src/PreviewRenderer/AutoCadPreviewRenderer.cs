@@ -22,10 +22,11 @@ namespace Logik.Basis.Dms.PreviewRenderer
             try
             {
                 // FileShare.ReadWrite lets the file be read while another program has it open for
-                // writing.
-                var stream = new FileStream(DateiPfad, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                
-                return RenderPreview(stream);
+                // writing. The bitmap is built from a copy of the bytes, so the file is closed afterwards.
+                using (var stream = new FileStream(DateiPfad, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    return RenderPreview(stream);
+                }
             }
             catch (Exception e)
             {

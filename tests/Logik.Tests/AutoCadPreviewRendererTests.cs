@@ -49,6 +49,8 @@ namespace Logik.Tests
 
             Bitmap ausDatei = renderer.RenderPreview(Path.Combine(verzeichnis, "PLAN.DWG"));
             Assert.Equal(new Size(4, 2), ausDatei.Size);
+            // Die Datei ist danach wieder frei.
+            new FileStream(Path.Combine(verzeichnis, "PLAN.DWG"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.Equal(new Size(4, 2), renderer.RenderPreview(new MemoryStream(Zeichnung(Sentinel))).Size);
 
             Assert.Null(renderer.RenderPreview(Path.Combine(verzeichnis, "plan.dxf")));

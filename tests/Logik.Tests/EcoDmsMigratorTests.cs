@@ -43,7 +43,7 @@ namespace Logik.Tests
         private void Kunde(int KundenID) =>
             umgebung.Verbindung.nonquery("INSERT INTO kunden (kundenID, eTyp) VALUES (@id, @typ)", new MySqlParameter("@id", KundenID), new MySqlParameter("@typ", GeschäftspartnerTyp.Kunde.ID));
 
-        private Task Migriere(EcoDmsClient Client) => new EcoDmsMigrator(Client, umgebung.Verbindung, false).MigriereDokumentenpfade(new StillerFortschritt());
+        private Task Migriere(EcoDmsClient Client, bool LöscheLokaleVerweise = false) => new EcoDmsMigrator(Client, umgebung.Verbindung, LöscheLokaleVerweise).MigriereDokumentenpfade(new StillerFortschritt());
 
         private static Task<List<EcoDmsDokumentInfo>> ImOrdner(EcoDmsClient Client, DmsOrdnerEnum Ordner) => Client.SucheDokumentAsync(Ordner.LadeDmsOrdnerDatenbank().EcoOrdnerID);
 
@@ -93,6 +93,10 @@ namespace Logik.Tests
             await Migriere(client);
             Assert.Equal(2, (await ImOrdner(client, DmsOrdnerEnum.Kunde)).Count);
             Assert.Equal(3, Gemerkt().Count);
+
+            // Mit Löschen der lokalen Verweise bleibt nur die Zeile der nicht übertragenen Datei.
+            await Migriere(client, LöscheLokaleVerweise: true);
+            Assert.Equal(new object[] { "fehlt.pdf" }, umgebung.Verbindung.getSingleColumn("SELECT aDateiname FROM kundendokumente"));
         }
 
         [Fact]
