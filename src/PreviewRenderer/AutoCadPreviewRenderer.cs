@@ -39,28 +39,26 @@ namespace Logik.Basis.Dms.PreviewRenderer
         {
             try
             {
-                BinaryReader _Arrray = new BinaryReader(Stream);
+                BinaryReader _Reader = new BinaryReader(Stream);
 
                 // The file header stores the 32-bit offset of the image section at byte 0x0D.
-                _Arrray.BaseStream.Seek(0x0D, SeekOrigin.Begin);
+                _Reader.BaseStream.Seek(0x0D, SeekOrigin.Begin);
 
-                int _PosImageIndex = _Arrray.ReadInt32();
+                int _PosImageIndex = _Reader.ReadInt32();
 
-                _Arrray.BaseStream.Seek(_PosImageIndex, SeekOrigin.Begin);
+                _Reader.BaseStream.Seek(_PosImageIndex, SeekOrigin.Begin);
 
                 byte[] _ImageTypText = new byte[] { 0x1F, 0x25, 0x6D, 0x07, 0xD4, 0x36, 0x28, 0x28, 0x9d, 0x57, 0xca, 0x3f, 0x9d, 0x44, 0x10, 0x2b };
 
-                byte[] _ImageType = new byte[16];
-
-                _ImageType = _Arrray.ReadBytes(16);
+                byte[] _ImageType = _Reader.ReadBytes(16);
 
                 // The section is used only if it starts with this 16-byte sentinel; anything else
                 // returns null.
                 if (_ImageTypText.SequenceEqual(_ImageType))
                 {
-                    UInt32 _OverallSize = _Arrray.ReadUInt32();
+                    UInt32 _OverallSize = _Reader.ReadUInt32();
 
-                    byte _ImageCount = _Arrray.ReadByte();
+                    byte _ImageCount = _Reader.ReadByte();
 
                     int _ImagePos = 0;
                     int _ImageSize = 0;
@@ -68,7 +66,7 @@ namespace Logik.Basis.Dms.PreviewRenderer
                     bool _BitmapTrouve = false;
                     for (int i = 0; i < _ImageCount; i++)
                     {
-                        byte _ImageHeaderType = _Arrray.ReadByte();
+                        byte _ImageHeaderType = _Reader.ReadByte();
 
                         // Entries 0x01 and 0x03 are only skipped over; only 0x02 supplies the
                         // bitmap position and size.
@@ -76,16 +74,16 @@ namespace Logik.Basis.Dms.PreviewRenderer
                         {
                             case 0x01:
                                 {
-                                    int iHeaderStart = _Arrray.ReadInt32();
+                                    int iHeaderStart = _Reader.ReadInt32();
 
-                                    int iHeaderSize = _Arrray.ReadInt32();
+                                    int iHeaderSize = _Reader.ReadInt32();
 
                                     break;
                                 }
                             case 0x02:
                                 {
-                                    _ImagePos = _Arrray.ReadInt32();
-                                    _ImageSize = _Arrray.ReadInt32();
+                                    _ImagePos = _Reader.ReadInt32();
+                                    _ImageSize = _Reader.ReadInt32();
 
                                     _BitmapTrouve = true;
                                     break;
@@ -93,8 +91,8 @@ namespace Logik.Basis.Dms.PreviewRenderer
 
                             case 0x03:
                                 {
-                                    int iWMFStart = _Arrray.ReadInt32();
-                                    int iWMFSize = _Arrray.ReadInt32();
+                                    int iWMFStart = _Reader.ReadInt32();
+                                    int iWMFSize = _Reader.ReadInt32();
 
                                     break;
                                 }
@@ -105,12 +103,12 @@ namespace Logik.Basis.Dms.PreviewRenderer
                     {
                         // The long cast keeps position + size from overflowing int before the
                         // length check.
-                        if (_ImagePos < 0 || _ImageSize < 0 || (long)_ImagePos + _ImageSize > _Arrray.BaseStream.Length)
+                        if (_ImagePos < 0 || _ImageSize < 0 || (long)_ImagePos + _ImageSize > _Reader.BaseStream.Length)
                         {
                             return null;
                         }
 
-                        _Arrray.BaseStream.Seek(_ImagePos, SeekOrigin.Begin);
+                        _Reader.BaseStream.Seek(_ImagePos, SeekOrigin.Begin);
 
                         // 14 extra bytes make room for a BITMAPFILEHEADER that is placed ahead of
                         // the bitmap data.
@@ -125,16 +123,13 @@ namespace Logik.Basis.Dms.PreviewRenderer
                         _MyImageArray[10] = 0x36;
                         _MyImageArray[11] = 0x04;
 
-                        byte[] _ArrayComp = new byte[_ImageSize];
-                        _ArrayComp = _Arrray.ReadBytes(_ImageSize);
+                        byte[] _ImageData = _Reader.ReadBytes(_ImageSize);
 
-                        _ArrayComp.CopyTo(_MyImageArray, 14);
+                        _ImageData.CopyTo(_MyImageArray, 14);
 
                         // GDI+ requires the stream to stay open for the bitmap's lifetime, so the
                         // MemoryStream is not disposed.
-                        Bitmap bmpImage = new Bitmap(new System.IO.MemoryStream(_MyImageArray));
-
-                        return bmpImage;
+                        return new Bitmap(new System.IO.MemoryStream(_MyImageArray));
                     }
                     else
                     {
