@@ -369,7 +369,7 @@ namespace Logik.Basis.Dms.Migration
                                 // For folders organised by record, the base directory is DokPfad
                                 // plus the first segment, the record ID directory. Example:
                                 // "D:\Dok" and "17\Rechnungen" give "D:\Dok\17".
-                                grundverzeichni = System.IO.Path.Combine(DokPfad, (Zielverzeichnis.Split('\\')[0]).ToString());
+                                grundverzeichni = System.IO.Path.Combine(DokPfad, Zielverzeichnis.Split('\\')[0]);
                             }
                             else
                             {
@@ -471,10 +471,10 @@ namespace Logik.Basis.Dms.Migration
             {
                 foreach (FileSystemAccessRule rule in Directory.GetAccessControl(DateiPfad).GetAccessRules(true, true, typeof(SecurityIdentifier)))
                 {
-                    // A rule counts only if it denies every bit of the mask 131209 together; a
+                    // A rule counts only if it denies every bit of FileSystemRights.Read together; a
                     // deny rule that covers just some of those bits does not mark the path as
                     // locked.
-                    if ((131209 & (int)(rule.FileSystemRights)) == 131209 && rule.AccessControlType == AccessControlType.Deny)
+                    if ((rule.FileSystemRights & FileSystemRights.Read) == FileSystemRights.Read && rule.AccessControlType == AccessControlType.Deny)
                     {
                         return (true);
                     }
