@@ -165,11 +165,11 @@ namespace Logik.Basis.Dms
                     client.DokTypen = await client.GetDokumentTypenAsync();
 
                     // Falls es den Status Zephir nicht gibt, halt die Standard-ID nehmen.
-                    var zephirRole = (await client.GetDokumentStatiAsync()).SingleOrDefault(s => s.Name.Equals("Zephir", System.StringComparison.OrdinalIgnoreCase));
+                    var zephirStatus = (await client.GetDokumentStatiAsync()).SingleOrDefault(s => s.Name.Equals("Zephir", System.StringComparison.OrdinalIgnoreCase));
                     // SingleOrDefault throws if two statuses are named Zephir in any letter case.
-                    if (zephirRole != null)
+                    if (zephirStatus != null)
                     {
-                        client.ZephirstatusID = zephirRole.ID;
+                        client.ZephirstatusID = zephirStatus.ID;
                     }
                     else
                     {
