@@ -523,8 +523,7 @@ namespace Logik.Basis.Dms.Migration
                             ecodoksPrüfen = true;
                         }
                         EcoDmsIdTranslator idÜbersetzer = new EcoDmsIdTranslator(ecoDmsClient);
-                        EcoDmsClassificationDetails[] attribute = await ecoDmsClient.GetDetailierteKlassifizierteAttributeAsync();
-                        klassifizierungattribute = attribute;
+                        klassifizierungattribute = await ecoDmsClient.GetDetailierteKlassifizierteAttributeAsync();
                         // SingleOrDefault throws if two attributes share a name. That exception
                         // reaches the outer catch and rolls back the whole migration. An attribute
                         // that is missing only leaves its field null, and the value is then not
